@@ -17,6 +17,7 @@ namespace GeoSAMLLogin
 
         protected void Application_Start(object sender, EventArgs e)
         {
+            IDPSelectionUtil.IDPSelectionEvent += _idpSelectionEventHandler;
         }
 
         protected void Session_Start(object sender, EventArgs e)

@@ -6,7 +6,7 @@ namespace GeoSAMLLogin
     /// </summary>
     public interface IServiceConfig
     {
-        string GeoenvironServiceName { get; set; }
+        string PrirevexServiceName { get; set; }
 
         string EventLogSource { get; set; }
 
