@@ -31,8 +31,8 @@ http {
 }
 CONF
     rm -f "$run/fastcgi.sock"
-    (cd "$dir" && MONO_IOMAP=all setsid fastcgi-mono-server4 /applications=/:. /socket=unix:$run/fastcgi.sock \
-        > "$run/fastcgi.log" 2>&1 & echo $! > "$run/fastcgi.pid")
+    (cd "$dir" && MONO_IOMAP=all setsid sh -c "echo \$\$ > $run/fastcgi.pid; exec fastcgi-mono-server4 /applications=/:. /socket=unix:$run/fastcgi.sock" \
+        > "$run/fastcgi.log" 2>&1 &)
     nginx -c "$run/nginx.conf"
     for i in $(seq 60); do
         [ -S "$run/fastcgi.sock" ] && break

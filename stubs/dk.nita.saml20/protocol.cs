@@ -66,7 +66,8 @@ namespace dk.nita.saml20.protocol
                 action.LoginAction(this, context, assertion);
             AuditLogging.logEntry(Direction.IN, Operation.LOGIN, "SAML Response accepted", "NameID: " + identity.Name);
 
-            context.Response.Redirect(context.Request.Form["RelayState"] ?? FormsAuthentication.DefaultUrl);
+            var returnUrl = context.Request.Form["RelayState"];
+            context.Response.Redirect(string.IsNullOrEmpty(returnUrl) ? "~/" : returnUrl);
         }
     }
 
