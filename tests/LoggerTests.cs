@@ -106,6 +106,22 @@ namespace GeoSAMLLogin.Tests
                 new Logger(configuration, typeof(LoggerTests));
                 Assert.Equal(mails + 1, GraylogMails());
             }
+
+            // A setup that fails is reported on the error output.
+            var errors = new StringWriter();
+            var standardError = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                var hostName = Configuration("graylog", "info");
+                hostName.LoggingAddress = "localhost";
+                new Logger(hostName, typeof(LoggerTests));
+            }
+            finally
+            {
+                Console.SetError(standardError);
+            }
+            Assert.Contains("log4net:ERROR", errors.ToString());
         }
     }
 }

@@ -55,6 +55,11 @@ namespace GeoSAMLLogin.Tests
             string[] tables = { "adm_unit_2", "adm_unit_2" };
             Assert.Equal(101, first / 1000000);
             Assert.Equal(new[] { (first + 1).ToString(), (first + 2).ToString() }, _service.GetMultipleSeq_no(tables, Hash(tables)));
+
+            // Callers at the same time each get a number of their own.
+            var together = Enumerable.Range(0, 20).AsParallel().WithDegreeOfParallelism(4).Select(i => new Service_Substitute().GetSeq_no("adm_unit_2", Hash("adm_unit_2"))).ToList();
+            Assert.DoesNotContain("ERROR", together);
+            Assert.Equal(together.Count, together.Distinct().Count());
         }
 
         [Fact]
@@ -99,6 +104,20 @@ namespace GeoSAMLLogin.Tests
             var firstTwo = sql.Take(2).ToArray();
             Assert.Equal(0, _service.SetMultiple(firstTwo, Hash(firstTwo)));
             Assert.Equal("Rettet", UnitName(code));
+
+            // A database that does not answer is a failure too.
+            var config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(config, "<configuration><connectionStrings><add name=\"GeoEnvironDB\" connectionString=\"Driver={MariaDB Unicode};Server=127.0.0.1;Port=1;\" /></connectionStrings></configuration>");
+            var noDatabase = AppDomain.CreateDomain("no database", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            noDatabase.DoCallBack(SetMultipleInThisDomain);
+            Assert.Equal(-1, noDatabase.GetData("result"));
+            AppDomain.Unload(noDatabase);
+        }
+
+        private static void SetMultipleInThisDomain()
+        {
+            string[] sql = { "UPDATE increment SET last_used = last_used WHERE table_name = 'SOURCE'" };
+            AppDomain.CurrentDomain.SetData("result", new Service_Substitute().SetMultiple(sql, Hash(sql)));
         }
 
         [Fact]
@@ -118,7 +137,8 @@ namespace GeoSAMLLogin.Tests
         [Fact]
         public void SendMailGoesThroughTheSmtpHostAndABadHashIsLogged()
         {
-            var logFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var logFolder = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Guid.NewGuid().ToString("N"))).FullName;
+            var otherFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             var subject = "Test " + Guid.NewGuid().ToString("N");
             var body = "<p>Hej</p>";
 
@@ -127,6 +147,10 @@ namespace GeoSAMLLogin.Tests
 
             Assert.False(_service.SendMail("tests@localhost", "drift@localhost", subject, Encoding.ASCII.GetBytes(body), Hash(subject), logFolder));
             Assert.Contains(" - ERROR incorrect Hash where to = drift@localhost", File.ReadAllText(Path.Combine(logFolder, "log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt")));
+
+            // The log stays inside the application's folder.
+            Assert.False(_service.SendMail("tests@localhost", "drift@localhost", subject, Encoding.ASCII.GetBytes(body), Hash(subject), otherFolder));
+            Assert.Empty(Directory.GetFiles(otherFolder));
         }
     }
 }

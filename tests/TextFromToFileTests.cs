@@ -18,10 +18,10 @@ namespace GeoSAMLLogin.Tests
         public void PageReadsTheFileAsStringAndLinesInEitherEncoding()
         {
             var page = ExamplePage();
-            Assert.Contains("UTF-8: Navn: S\uFFFDren HansenBy: K\uFFFDbenhavnPostnummer: 2100", page);
-            Assert.Contains("ISO-8859-1: Navn: Søren HansenBy: KøbenhavnPostnummer: 2100", page);
-            Assert.Contains("<ul id=\"lines\"><li>Navn: Søren Hansen</li><li>By: København</li><li>Postnummer: 2100</li></ul>", page);
-            Assert.Contains("<ul id=\"values\"><li>Søren Hansen</li><li>København</li><li>2100</li></ul>", page);
+            Assert.Contains("UTF-8: Navn: S\uFFFDren HansenBy: K\uFFFDbenhavnPostnummer: 2100Telefon:", page);
+            Assert.Contains("ISO-8859-1: Navn: Søren HansenBy: KøbenhavnPostnummer: 2100Telefon:", page);
+            Assert.Contains("<ul id=\"lines\"><li>Navn: Søren Hansen</li><li>By: København</li><li>Postnummer: 2100</li><li>Telefon:</li></ul>", page);
+            Assert.Contains("<ul id=\"values\"><li>Søren Hansen</li><li>København</li><li>2100</li><li></li></ul>", page);
             Assert.Contains("missing.txt: FEJL i indlæsning af tekst fra fil. (0 linjer)", page);
         }
 

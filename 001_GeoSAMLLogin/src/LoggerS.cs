@@ -78,12 +78,12 @@ namespace GeoSAMLLogin
                 if (configuration.LoggingType == "graylog")
                     ValidateGraylogSetup(configuration);
 
-                // Failures here are only logged; the constructor swallows every exception, so a
-                // broken setup leaves logging silently reduced.
+                // Failures here are only logged; an exception in the setup is reported through
+                // log4net's own error output, and logging stays reduced.
                 if (configuration.LoggingType != null && configuration.LoggingType == "file" && !HasWriteAccess())
                     Log("Logger cannot access filesystem, so logger cannot write log file", TraceLevel.Error, configuration);
             }
-            catch (Exception) { }
+            catch (Exception ex) { LogLog.Error(typeof(Logger), "Logger setup failed", ex); }
         }
 
         /// <summary>
@@ -277,9 +277,9 @@ namespace GeoSAMLLogin
         {
             try
             {
-                MailMessage mail = new MailMessage(conf.LoggingMailFromAddress, conf.LoggingMailToAddress);
+                using var mail = new MailMessage(conf.LoggingMailFromAddress, conf.LoggingMailToAddress);
 
-                SmtpClient client = new SmtpClient();
+                using var client = new SmtpClient();
                 // Always port 25 without credentials, whatever the mail host needs.
                 client.Port = 25;
                 client.DeliveryMethod = SmtpDeliveryMethod.Network;
@@ -359,9 +359,12 @@ namespace GeoSAMLLogin
 
                 if (transId != null)
                 {
-                    // transId is only set when given, so a value from an earlier call on the same
-                    // thread can remain in ThreadContext.
                     ThreadContext.Properties["transId"] = transId;
+                }
+                else
+                {
+                    // No value from an earlier call on the same thread may remain in ThreadContext.
+                    ThreadContext.Properties.Remove("transId");
                 }
                 ThreadContext.Properties["message"] = message;
                 ThreadContext.Properties["level"] = (int)level;

@@ -99,14 +99,15 @@ namespace TextFromToFile
 
         /// <summary>
         /// Keeps the text after ": ". For "Name: Bob", pos is 4 and the result is "Bob". For a line
-        /// with no ':', pos is -1, so only the first character is removed.
+        /// with no ':', pos is -1, so only the first character is removed. An empty line, or one that
+        /// ends at its ':', becomes empty.
         /// </summary>
         public void RemoveDescriptionFromStrings(ref ArrayList al)
         {
             for (int i = 0; i < al.Count; i++)
             {
                 int pos = ((string)al[i]).IndexOf(':');
-                al[i] = ((string)al[i]).Substring(pos + 2);
+                al[i] = ((string)al[i]).Substring(Math.Min(pos + 2, ((string)al[i]).Length));
             }
         }
     }

@@ -52,6 +52,11 @@ namespace WsGESubstitute
 
         private void WriteToLog(String text, string path)
         {
+            // The log folder must lie inside the application's folder.
+            string folder = System.IO.Path.GetFullPath(path).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            if (!folder.StartsWith(AppDomain.CurrentDomain.BaseDirectory, StringComparison.OrdinalIgnoreCase))
+                return;
+
             System.IO.StreamWriter sw;
             sw = new System.IO.StreamWriter(path + "\\log_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt", true);
             sw.WriteLine(System.DateTime.Now.ToString("HH:mm:ss") + " - " + text);
@@ -238,19 +243,21 @@ namespace WsGESubstitute
 
                 int sourceId = Int32.Parse(myCommand.ExecuteScalar().ToString());
 
-                myCommand.CommandText = "SELECT last_used + 1 " +
-                                        "FROM increment " +
+                // The row is counted up first, so it stays locked until the commit and no other
+                // caller reads the same number.
+                myCommand.CommandText = "UPDATE increment " +
+                                        "SET last_used = last_used + 1 " +
                                         "WHERE table_name = ?";
                 myCommand.Parameters.Clear();
                 myCommand.Parameters.AddWithValue("@table_name", tableName);
 
-                int newUniqueNumber = Int32.Parse(myCommand.ExecuteScalar().ToString());
+                myCommand.ExecuteNonQuery();
 
-                myCommand.CommandText = "UPDATE increment " +
-                                        "SET last_used = " + newUniqueNumber.ToString() + " " +
+                myCommand.CommandText = "SELECT last_used " +
+                                        "FROM increment " +
                                         "WHERE table_name = ?";
 
-                myCommand.ExecuteNonQuery();
+                int newUniqueNumber = Int32.Parse(myCommand.ExecuteScalar().ToString());
 
                 myTrans.Commit();
 
@@ -312,19 +319,20 @@ namespace WsGESubstitute
 
                 for (int i = 0; i < tableName.Length; i++)
                 {
-                    myCommand.CommandText = "SELECT last_used + 1 " +
-                                            "FROM increment " +
+                    // Counted up first, as in GetSeq_no.
+                    myCommand.CommandText = "UPDATE increment " +
+                                            "SET last_used = last_used + 1 " +
                                             "WHERE table_name = ?";
                     myCommand.Parameters.Clear();
                     myCommand.Parameters.AddWithValue("@table_name", tableName[i]);
 
-                    int newUniqueNumber = Int32.Parse(myCommand.ExecuteScalar().ToString());
+                    myCommand.ExecuteNonQuery();
 
-                    myCommand.CommandText = "UPDATE increment " +
-                                            "SET last_used = " + newUniqueNumber.ToString() + " " +
+                    myCommand.CommandText = "SELECT last_used " +
+                                            "FROM increment " +
                                             "WHERE table_name = ?";
 
-                    myCommand.ExecuteNonQuery();
+                    int newUniqueNumber = Int32.Parse(myCommand.ExecuteScalar().ToString());
 
                     // UniqueID paste from sourceID and tableID
                     res[i] = (sourceId * 1000000 + newUniqueNumber).ToString();
@@ -449,7 +457,8 @@ namespace WsGESubstitute
                 {
                 }
 
-                return (err);
+                // A failure before the first statement (connection or transaction) is -1 too.
+                return (err != 0 ? err : -1);
             }
             finally
             {
@@ -517,12 +526,12 @@ namespace WsGESubstitute
             {
                 string host = ConfigurationManager.ConnectionStrings["SmtpHost"].ConnectionString;
 
-                MailMessage mail = new MailMessage(from, to, subject, body_string);
+                using MailMessage mail = new MailMessage(from, to, subject, body_string);
 
                 mail.IsBodyHtml = true;
                 mail.Priority = MailPriority.Normal;
 
-                SmtpClient client = new SmtpClient(host);
+                using SmtpClient client = new SmtpClient(host);
 
                 client.Send(mail);
             }
