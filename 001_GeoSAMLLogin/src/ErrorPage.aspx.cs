@@ -11,10 +11,10 @@ namespace GeoSAMLLogin
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            theErrorMessage = Session["ErrorMessage"]?.ToString();
+            theErrorMessage = Session[GlobalLoginS.sesERRMSG]?.ToString();
             // The message is read once and then cleared, so a reload or later visit shows no stale
             // error; null when nothing was set.
-            Session["ErrorMessage"] = null;
+            Session[GlobalLoginS.sesERRMSG] = null;
         }
     }
 }

@@ -63,20 +63,20 @@ namespace GeoSAMLLogin
                 }
 
                 // Gem til videre brug (og navigering til ikke multi-threaded sider)
-                Session["SAML.SessionAssuranceLevel"] = oiosaml_AssuranceLevel;
+                Session[GlobalLoginS.sesSAMLSESASSLVL] = oiosaml_AssuranceLevel;
                 // Without a privilege attribute the session keeps whatever privilege list it held
                 // before; only the assurance level is always overwritten, possibly with null.
                 if (oiosaml_OIOBPPprivList_AsBase64 != null)
                 {
                     if (!GeoSAMLUtilitiesESSOUtilities.DecodeOIOBPPObject(oiosaml_OIOBPPprivList_AsBase64, out oiosaml_OIOBPPprivList))
                     {
-                        Session["ErrorMessage"] = "Kan ikke dekode BPP objekt.";
+                        Session[GlobalLoginS.sesERRMSG] = "Kan ikke dekode BPP objekt.";
                         // Server.Transfer ends the current request, so the return only marks that
                         // nothing further runs here.
                         Server.Transfer("~/ErrorPage.aspx");
                         return;
                     }
-                    Session["SAML.PrivList"] = oiosaml_OIOBPPprivList;
+                    Session[GlobalLoginS.sesSAMLOIOBPP] = oiosaml_OIOBPPprivList;
                 }
                 else _logger.Log($"Page_Load(): No OIOBPP object present", TraceLevel.Verbose, _conf);
 

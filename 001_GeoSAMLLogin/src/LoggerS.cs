@@ -21,8 +21,7 @@ using System.Security.Permissions;
 namespace GeoSAMLLogin
 {
     /// <summary>
-    /// Shared names and process-wide state; the session key constants match the literal strings
-    /// used by the pages.
+    /// Shared names and process-wide state, with the session keys that the pages use.
     /// </summary>
     public static class GlobalLoginS
     {
