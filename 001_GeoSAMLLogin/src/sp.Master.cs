@@ -20,7 +20,7 @@ namespace GeoSAMLLogin
             if (this.Context.User.Identity.IsAuthenticated)
             {
                 // Hent id og gem til visning (fra anden sp-side)
-                userDisplayName = ((System.Security.Claims.ClaimsIdentity)Saml20Identity.Current).Name;
+                userDisplayName = Saml20Identity.Current.Name;
             }
             else
             {

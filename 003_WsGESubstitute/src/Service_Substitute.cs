@@ -151,8 +151,7 @@ namespace WsGESubstitute
             if (!HashOK(sql, hash))
             {
 
-                DataSet temp = new DataSet("ERROR");
-                return (temp);
+                return new DataSet("ERROR");
             }
 
             try
@@ -165,8 +164,7 @@ namespace WsGESubstitute
             catch
             {
 
-                DataSet temp = new DataSet("ERROR");
-                return (temp);
+                return new DataSet("ERROR");
             }
             finally
             {
@@ -187,8 +185,7 @@ namespace WsGESubstitute
             if (!HashOK(total, hash))
             {
 
-                DataSet temp = new DataSet("ERROR");
-                return (temp);
+                return new DataSet("ERROR");
             }
 
             try
@@ -206,8 +203,7 @@ namespace WsGESubstitute
             catch
             {
 
-                DataSet temp = new DataSet("ERROR");
-                return (temp);
+                return new DataSet("ERROR");
             }
             finally
             {
@@ -296,8 +292,7 @@ namespace WsGESubstitute
             if (!HashOK(total, hash))
             {
 
-                String[] temp2 = { "ERROR" };
-                return (temp2);
+                return new String[] { "ERROR" };
             }
 
             string[] res = new string[tableName.Length];
@@ -353,8 +348,7 @@ namespace WsGESubstitute
                 {
                 }
 
-                String[] temp2 = { "ERROR" };
-                return (temp2);
+                return new String[] { "ERROR" };
             }
             finally
             {
