@@ -342,8 +342,8 @@ namespace GeoSAMLLogin
 
                 var exceptionType = ex?.GetType().ToString();
 
-                // A 300-character message becomes the data text, prefixed to any existing data
-                // text, and the message itself is set to null.
+                // A message longer than messageTextParamSize becomes the data text, prefixed to any
+                // existing data text, and the message itself is set to null.
                 if (message != null && message.Length > messageTextParamSize)
                 {
                     if (!string.IsNullOrWhiteSpace(dataText))
